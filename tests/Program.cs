@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Windows.Forms;
 using Microsoft.Win32;
 using Xunit;
 
@@ -20,9 +21,25 @@ public static class Program {
     if (Directory.Exists (Reports)) Directory.Delete (Reports, true);
     Reg.set_sval (KEY, "ConnectString", "DSN=SCCM");
     Reg.set_sval (KEY, "RootDirectory", Reports);
+    // A collection query stored by an earlier session, as Add query on All Collections leaves it.
+    Reg.set_sval (KEY + @"\All Collections\All Workstations", "incl", "All Workstations");
+    Reg.set_dval (KEY + @"\All Collections\All Workstations", "ipar", 1);
     sccmrepo form = new sccmrepo ();
     form.Show ();
     return form;
+  }
+
+  public const string WORK = @"SCCM Reporter\All Collections\all workstations";
+
+  // The report file of a tree path: the node's name with .htm, in the folder of its parents.
+  public static string Report (string full) {
+    int cut = full.LastIndexOf ('\\');
+    return Path.Combine (Reports, full.Substring (0, cut).Replace ('\\', '/'), full.Substring (cut + 1) + ".htm");
+  }
+
+  // A click on a tree node, as the tree reports it to the form.
+  public static void Click (TreeNode node, MouseButtons button) {
+    Call ("mtvw_MouseClick", null, new TreeNodeMouseClickEventArgs (node, button, 1, node.Bounds.X + 2, node.Bounds.Y + 2));
   }
 
   public static T Get<T> (string name) {

@@ -19,6 +19,9 @@ public static class Program {
     Directory.SetCurrentDirectory (AppDomain.CurrentDomain.BaseDirectory);
     Registry.CurrentUser.DeleteSubKeyTree (KEY, false);
     if (Directory.Exists (Reports)) Directory.Delete (Reports, true);
+    Directory.CreateDirectory (Reports);
+    // Export and Import write and read the .reg file here, not in the user's home.
+    Environment.SetEnvironmentVariable ("HOMEPATH", Reports);
     Reg.set_sval (KEY, "ConnectString", "DSN=SCCM");
     Reg.set_sval (KEY, "RootDirectory", Reports);
     // A collection query stored by an earlier session, as Add query on All Collections leaves it.

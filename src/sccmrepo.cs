@@ -815,7 +815,8 @@ private void cmnu_Add (Object s, EventArgs a) {
       foreach (ListViewItem itme in mlvw.Items)
         itme.Checked = false;
       mlvw.Show ();
-    }
+    } else
+      mlvw.Hide ();
     mfrm_Resize (null, null);
     lp.WriteLine ("{0} {1} cmnu_Add () OK ...", mdat.get_date (0), mdat.get_time (2));
   }
@@ -948,7 +949,7 @@ private void cmnu_Del (Object s, EventArgs a) {
       File.Delete (file);
       for (int var = 0; var < tcnd.Count; var ++) {
         if (String.Compare(tcnd[var].Text, name) == 0) {
-          mtvw.Nodes.Remove (tcnd[var]);
+          tcnd[var].Remove ();
           // The cleared text keeps the removed node from matching later name checks.
           tcnd[var].Text = "";
         }
@@ -1652,7 +1653,9 @@ private void TBar_Click (Object s, ToolBarButtonClickEventArgs a) {
     switch (mtbr.Buttons.IndexOf (a.Button)) {
       case 0:   Process.Start ("odbcad32.exe");
                 break;
-      case 1:   break;
+      case 1:   set_icl_col (mreg.get_sval (skey, "_full"), mreg.get_sval (skey, "_name"));
+                run_query ();
+                break;
       case 2:   run_query ();
                 break;
     }

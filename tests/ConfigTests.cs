@@ -35,11 +35,7 @@ public class ConfigTests {
         "[HKEY_CURRENT_USER\\SOFTWARE\\Dortavan\\SCCM Reporter\\all collections]\r\n" +
         "\"qstr\"=\"" + sql + "\"\r\n\"vtyp\"=dword:00000000\r\n", Encoding.Unicode);
     // The program's own box asks for a restart: it is answered OK.
-    using (System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 300 }) {
-      answer.Tick += (s, e) => { foreach (Form box in Application.OpenForms.Cast<Form> ().Where (f => f != form).ToList ()) box.Close (); };
-      answer.Start ();
-      Program.Call ("ICfg_Click", null, EventArgs.Empty);
-    }
+    Program.Answer ("OK", () => Program.Call ("ICfg_Click", null, EventArgs.Empty));
     // The running program keeps what it read; the next start reads what Mono keeps on disk.
     string stored = Path.Combine (Environment.GetFolderPath (Environment.SpecialFolder.Personal),
         ".mono/registry/CurrentUser/software/dortavan/sccm reporter/all collections/values.xml");

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -43,6 +44,18 @@ public static class Program {
   // A click on a tree node, as the tree reports it to the form.
   public static void Click (TreeNode node, MouseButtons button) {
     Call ("mtvw_MouseClick", null, new TreeNodeMouseClickEventArgs (node, button, 1, node.Bounds.X + 2, node.Bounds.Y + 2));
+  }
+
+  // Runs a call that shows a message box, and answers the box with the button of that text.
+  public static void Answer (string button, Action call) {
+    using (Timer timer = new Timer { Interval = 300 }) {
+      timer.Tick += (s, e) => {
+        foreach (Form box in Application.OpenForms.Cast<Form> ().Where (f => f != Form).ToList ())
+          foreach (Button b in box.Controls.OfType<Button> ().Where (b => b.Text == button)) b.PerformClick ();
+      };
+      timer.Start ();
+      call ();
+    }
   }
 
   public static T Get<T> (string name) {

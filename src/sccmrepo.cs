@@ -380,6 +380,7 @@ private void Init () {
               TreeNode mnod = new TreeNode (STXT[skpt]);
               mnod.ImageIndex = 7;
               mnod.SelectedImageIndex = 7;
+              tsub.Add (mnod);
               node.Nodes.Add (mnod);
             }
           }
@@ -953,6 +954,11 @@ private void cmnu_Del (Object s, EventArgs a) {
           // The cleared text keeps the removed node from matching later name checks.
           tcnd[var].Text = "";
         }
+      }
+      // A '#' node's name repeats under each collection; its path tells which one is deleted.
+      for (int var = 0; var < tsub.Count; var ++) {
+        if (tsub[var].TreeView != null && String.Compare (tsub[var].FullPath, full) == 0)
+          tsub[var].Remove ();
       }
     }
   }

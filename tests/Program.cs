@@ -28,6 +28,9 @@ public static class Program {
     // A collection query stored by an earlier session, as Add query on All Collections leaves it.
     Reg.set_sval (KEY + @"\All Collections\All Workstations", "incl", "All Workstations");
     Reg.set_dval (KEY + @"\All Collections\All Workstations", "ipar", 1);
+    // Another with a detail query, as Add special queries leaves it.
+    Reg.set_sval (KEY + @"\All Collections\Servers", "incl", "Servers");
+    Reg.set_dval (KEY + @"\All Collections\Servers\#2 Details OperatingSystem", "isql", 2);
     sccmrepo form = new sccmrepo ();
     form.Show ();
     return form;

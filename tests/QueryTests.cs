@@ -111,6 +111,24 @@ public class QueryTests {
     Assert.Null (Registry.CurrentUser.OpenSubKey (Program.KEY + @"\Custom Reports\Old Query"));
     Assert.False (File.Exists (report));
     Assert.DoesNotContain (node, custom.Nodes.Cast<TreeNode> ());
+
+    // A detail node goes from its own collection; the same name under another collection stays.
+    Program.Reg.set_sval (Program.KEY, "_full", Program.WORK);
+    Program.Reg.set_sval (Program.KEY, "_name", "all workstations");
+    Program.Call ("cmnu_Ads", null, EventArgs.Empty);
+    TreeNode servers = root.Nodes[1].Nodes.Cast<TreeNode> ().First (n => n.Text == "servers");
+    TreeNode os = servers.Nodes[0];
+    os.EnsureVisible ();
+    form.get_qry_col (os.FullPath, os.Text, 2, 1);
+    report = Program.Report (os.FullPath);
+    Assert.True (File.Exists (report));
+    Program.Click (os, MouseButtons.Right);
+    Program.Answer ("OK", () => Program.Call ("cmnu_Del", null, EventArgs.Empty));
+    Assert.Null (Registry.CurrentUser.OpenSubKey (Program.KEY + @"\All Collections\Servers\#2 Details OperatingSystem"));
+    Assert.False (File.Exists (report));
+    Assert.Empty (servers.Nodes);
+    Assert.Contains (root.Nodes[1].Nodes.Cast<TreeNode> ().First (n => n.Text == "all workstations").Nodes.Cast<TreeNode> (),
+        n => n.Text == os.Text);
   }
 
   [Fact]

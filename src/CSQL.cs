@@ -17,8 +17,8 @@ public class CSQL
     public string err = "";
     public string row = "";
     /// <summary>
-    /// When set, successful queries are logged as well; errors are always logged, which needs a
-    /// non-null log writer.
+    /// When set, successful queries are logged as well, which needs a non-null log writer; errors
+    /// are logged whenever a log writer was given.
     /// </summary>
     public bool bvrb = false;
 
@@ -201,8 +201,11 @@ public class CSQL
         catch (Exception e)
         {
             err = "CSQL::" + e.Message;
-            lp.WriteLine("CSQL::sql_tab ({0}) {1}, {2}", qstr, mtyp, e.Message);
-            lp.Flush();
+            if (lp != null)
+            {
+                lp.WriteLine("CSQL::sql_tab ({0}) {1}, {2}", qstr, mtyp, e.Message);
+                lp.Flush();
+            }
             return (0);
         }
 
@@ -247,8 +250,11 @@ public class CSQL
         catch (Exception e)
         {
             err = "CSQL::" + e.Message;
-            lp.WriteLine("CSQL::csv_tab ({0}) {1}", file, e.Message);
-            lp.Flush();
+            if (lp != null)
+            {
+                lp.WriteLine("CSQL::csv_tab ({0}) {1}", file, e.Message);
+                lp.Flush();
+            }
             return (0);
         }
 
@@ -281,8 +287,11 @@ public class CSQL
         }
         catch (Exception e)
         {
-            lp.WriteLine("CSQL::frmt_str ({0}) {1}", qstr, e.Message);
-            lp.Flush();
+            if (lp != null)
+            {
+                lp.WriteLine("CSQL::frmt_str ({0}) {1}", qstr, e.Message);
+                lp.Flush();
+            }
         }
 
         return (src);

@@ -1296,6 +1296,8 @@ public void get_qry_col (string full, string name, int vtyp, int rtyp) {
                     lp.Flush ();
                   }
                   sfre.sql_tab (cstr, sqln);
+                  // A failed detail query leaves its error for the status bar.
+                  if (sfre.err.Length > 0) msql.err = sfre.err;
                 }
                 if (sfre.res.Count > 0) {
                   for (var = 0; var < sfre.res.Count; var ++) {

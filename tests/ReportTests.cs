@@ -24,12 +24,12 @@ public class ReportTests {
   }
 
   [Fact]
-  public void Failed_query_leaves_the_error_and_no_report () {
-    // fn_ListLatestApplicationCIs exists on SQL Server alone.
+  public void Failed_query_leaves_the_error_and_a_report_without_rows () {
+    // fn_ListLatestApplicationCIs exists on SQL Server alone; the query object has no log writer.
     string full = @"SCCM Reporter\All Applications";
     form.get_sql_res (full, "All Applications", 2);
     Assert.StartsWith ("CSQL::", Program.Get<CSQL> ("msql").err);
-    Assert.False (File.Exists (Program.Report (full)));
+    Assert.DoesNotContain ("<td>", File.ReadAllText (Program.Report (full)));
   }
 
   [Fact]
@@ -87,11 +87,15 @@ public class ReportTests {
     // A device without a row still gets its line of empty cells.
     Assert.Contains ("<td>PCA-ADMIN</td>\n  <td></td>", html);
 
+    // #4 as stored needs SQL Server's DATEDIFF: the error is left for the status bar.
+    string errs = Program.WORK + @"\#4 Details Errors";
+    Program.Answer ("OK", () => form.get_qry_col (errs, "#4 Details Errors", 2, 1));
+    Assert.StartsWith ("CSQL::", Program.Get<CSQL> ("msql").err);
+
     // #4 as a user edits it to run without SQL Server's DATEDIFF, keeping VE.ErrorCode.
     Program.Reg.set_sval (key, "qstr", "SELECT DISTINCT VW.TimeStamp AS 'TimeStamp', VE.ErrorCode AS 'ErrorCode' " +
         "FROM v_R_System AS VS, v_GS_WORKSTATION_STATUS AS VW, v_CIErrorDetails AS VE " +
         "WHERE VS.ResourceID = VW.ResourceID AND VS.ResourceID = VE.ResourceID AND VS.Name0=");
-    string errs = Program.WORK + @"\#4 Details Errors";
     form.get_qry_col (errs, "#4 Details Errors", 2, 1);
     html = File.ReadAllText (Program.Report (errs));
     Assert.Contains ("<th bgcolor='#e0e0e0'>ErrorDescription</th>", html);

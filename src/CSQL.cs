@@ -309,10 +309,18 @@ public class CSQL
 
     ~CSQL()
     {
-        if (lp != null)
+        // The log writer may be closed before this object is collected; an exception thrown here
+        // would end the process.
+        try
         {
-            lp.WriteLine("~CSQL ()");
-            lp.Flush();
+            if (lp != null)
+            {
+                lp.WriteLine("~CSQL ()");
+                lp.Flush();
+            }
+        }
+        catch (Exception)
+        {
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -133,5 +134,15 @@ public class ReportTests {
     string file = Path.Combine (Program.Reports, "last.csv");
     sql.csv_tab (file);
     Assert.Equal (new[] { "Name0,Build01", "PC101-01,10.0.19045", "PC101-02,10.0.22631" }, File.ReadAllLines (file));
+
+    // Query objects whose log writer was closed first are collected without ending the process
+    // (in a process of its own: this one runs the tests in an application domain of their own).
+    string code = "var log = new System.IO.StreamWriter (System.IO.Stream.Null); " +
+        "new System.Action (() => { for (int i = 0; i < 10; i ++) new CSQL (log); }) (); " +
+        "log.Dispose (); System.GC.Collect (); System.GC.WaitForPendingFinalizers ();";
+    using (Process csharp = Process.Start (new ProcessStartInfo ("csharp", "-r:sccmrepo.exe -e \"" + code + "\"") { UseShellExecute = false })) {
+      csharp.WaitForExit ();
+      Assert.Equal (0, csharp.ExitCode);
+    }
   }
 }

@@ -20,11 +20,11 @@ public class CHTM
         StreamWriter ofc = new StreamWriter("base.css");
 
         try {
-            ofc.WriteLine("// base.css");
+            ofc.WriteLine("/* base.css */");
             ofc.WriteLine();
             ofc.WriteLine("body {color:#000000; font-family:Verdana, Arial, Helvetica; font-size: 80%;}");
             ofc.WriteLine(" .h2 {color:#999999; font-family:Verdana, Arial, Helvetica; font-size:200%; padding-top:20px; padding-bottom:20px;}"); 
-            ofc.WriteLine(" .h3 {color:#999999; font-family:Verdana, Arial, Helvetica; font-size:15%; padding-top:10px; padding-bottom:10px;}"); 
+            ofc.WriteLine(" .h3 {color:#999999; font-family:Verdana, Arial, Helvetica; font-size:150%; padding-top:10px; padding-bottom:10px;}"); 
             ofc.WriteLine(" .h4 {color:#999999; font-family:Verdana, Arial, Helvetica; font-size:120%; padding-top:10px; padding-bottom:10px;}"); 
             ofc.WriteLine("  th {color:#000000; font-family:Verdana, Arial, Helvetica; font-size: 60%;}");
             ofc.WriteLine("  td {color:#000000; font-family:Verdana, Arial, Helvetica; font-size: 60%;}");

@@ -33,7 +33,9 @@ public class HelperTests {
     Assert.Contains ("<th bgcolor='#e0e0e0'>N</th>\n  <th bgcolor='#e0e0e0'>M</th>", page);
     Assert.Contains ("<tr>\n  <td>1</td>\n  <td>2</td>\n</tr>\n</table>", page);
     htm.htm_css ();
-    Assert.StartsWith ("// base.css", File.ReadAllText ("base.css"));
+    string css = File.ReadAllText ("base.css");
+    Assert.StartsWith ("/* base.css */", css);
+    Assert.Contains (" .h3 {color:#999999; font-family:Verdana, Arial, Helvetica; font-size:150%;", css);
   }
 
   [Fact]

@@ -115,8 +115,8 @@ public class CReg
             RegistryKey key = RKEY.CreateSubKey(skey);
             if (key == null) return;
             // Writes the number as a DWORD; set_dval takes a uint while get_dval returns it as an
-            // int.
-            key.SetValue(rvar, dwrd, RegistryValueKind.DWord); // DWord, QWord
+            // int, so a value above the int range comes back negative.
+            key.SetValue(rvar, unchecked((int)dwrd), RegistryValueKind.DWord); // DWord, QWord
 
         } catch (Exception e)
         {

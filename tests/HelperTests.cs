@@ -39,6 +39,12 @@ public class HelperTests {
   }
 
   [Fact]
+  public void Registry_helper_keeps_a_dword_above_the_signed_range () {
+    Program.Reg.set_dval (Program.KEY + @"\Helper", "big", 0x80000000);
+    Assert.Equal (int.MinValue, Program.Reg.get_dval (Program.KEY + @"\Helper", "big"));
+  }
+
+  [Fact]
   public void Date_helpers_follow_their_rules () {
     CDaT dat = new CDaT ();
     // Monday 1 to Sunday 7.

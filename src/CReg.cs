@@ -27,7 +27,7 @@ public class CReg
 
     public void new_skey(string skey) {
         try {
-            RKEY.CreateSubKey(skey);
+            using (RKEY.CreateSubKey(skey)) { }
         } catch(Exception e) {
             Console.WriteLine("CReg::new_skey () " + e.Message);
         }
@@ -48,9 +48,12 @@ public class CReg
         if (hive == 2) ROOT = Registry.CurrentUser;
 
         try {
-            TKEY = ROOT.OpenSubKey(skey);
-            if (TKEY == null) return;
-            string[] names = TKEY.GetSubKeyNames();
+            string[] names;
+            using (TKEY = ROOT.OpenSubKey(skey))
+            {
+                if (TKEY == null) return;
+                names = TKEY.GetSubKeyNames();
+            }
             string s;
 
             foreach (var s_loopVariable in names)
@@ -70,14 +73,16 @@ public class CReg
     {
         try
         {
-            SKEY = RKEY.OpenSubKey(skey, false);
-            if (SKEY == null) return(-1);
-            // A missing key or value gives -1, so a stored value of -1 looks the same as a missing
-            // one.
-            if (SKEY.GetValue(rvar, null) == null) return (-1);
-            // The cast throws for a value that is not a DWORD; the catch then logs it and returns
-            // -1.
-            return ((int)SKEY.GetValue(rvar));
+            using (SKEY = RKEY.OpenSubKey(skey, false))
+            {
+                if (SKEY == null) return(-1);
+                // A missing key or value gives -1, so a stored value of -1 looks the same as a
+                // missing one.
+                if (SKEY.GetValue(rvar, null) == null) return (-1);
+                // The cast throws for a value that is not a DWORD; the catch then logs it and
+                // returns -1.
+                return ((int)SKEY.GetValue(rvar));
+            }
 
         } catch (Exception e)
         {
@@ -91,12 +96,14 @@ public class CReg
     {
         try
         {
-            SKEY = RKEY.OpenSubKey(skey, false);
-            // A missing key or value gives an empty string, but an exception gives null, so
-            // callers must handle both.
-            if (SKEY == null) return ("");
-            if (SKEY.GetValue(rvar, null) == null) return ("");
-              return ((string)SKEY.GetValue(rvar, ""));
+            using (SKEY = RKEY.OpenSubKey(skey, false))
+            {
+                // A missing key or value gives an empty string, but an exception gives null, so
+                // callers must handle both.
+                if (SKEY == null) return ("");
+                if (SKEY.GetValue(rvar, null) == null) return ("");
+                return ((string)SKEY.GetValue(rvar, ""));
+            }
 
         } catch (Exception e)
         {
@@ -110,13 +117,14 @@ public class CReg
     {
         try
         {
-            // CreateSubKey opens the key if it exists and creates it if not. The key is not
-            // disposed here.
-            RegistryKey key = RKEY.CreateSubKey(skey);
-            if (key == null) return;
-            // Writes the number as a DWORD; set_dval takes a uint while get_dval returns it as an
-            // int, so a value above the int range comes back negative.
-            key.SetValue(rvar, unchecked((int)dwrd), RegistryValueKind.DWord); // DWord, QWord
+            // CreateSubKey opens the key if it exists and creates it if not.
+            using (RegistryKey key = RKEY.CreateSubKey(skey))
+            {
+                if (key == null) return;
+                // Writes the number as a DWORD; set_dval takes a uint while get_dval returns it as
+                // an int, so a value above the int range comes back negative.
+                key.SetValue(rvar, unchecked((int)dwrd), RegistryValueKind.DWord); // DWord, QWord
+            }
 
         } catch (Exception e)
         {
@@ -128,9 +136,11 @@ public class CReg
     {
         try
         {
-            RegistryKey key = RKEY.CreateSubKey(skey);
-            if (key == null) return;
-            key.SetValue(rvar, rstr, RegistryValueKind.String);
+            using (RegistryKey key = RKEY.CreateSubKey(skey))
+            {
+                if (key == null) return;
+                key.SetValue(rvar, rstr, RegistryValueKind.String);
+            }
 
         } catch (Exception e)
         {

@@ -35,13 +35,13 @@ public class ConfigTests {
     Thread.Sleep (3500);
     string sql = "SELECT CollectionName FROM Collections ORDER BY CollectionName DESC";
     File.WriteAllText (file, "Windows Registry Editor Version 5.00\r\n\r\n" +
-        "[HKEY_CURRENT_USER\\SOFTWARE\\Dortavan\\SCCM Reporter\\all collections]\r\n" +
+        "[HKEY_CURRENT_USER\\SOFTWARE\\Dortavan\\SCCM Reporter\\custom reports\\imported]\r\n" +
         "\"qstr\"=\"" + sql + "\"\r\n\"vtyp\"=dword:00000000\r\n", Encoding.Unicode);
     // The program's own box asks for a restart: it is answered OK.
     Program.Answer ("OK", () => Program.Call ("ICfg_Click", null, EventArgs.Empty));
-    // The running program keeps what it read; the next start reads what Mono keeps on disk.
+    // The next start reads what Mono keeps on disk; a query of its own leaves the others' as seeded.
     string stored = Path.Combine (Environment.GetFolderPath (Environment.SpecialFolder.Personal),
-        ".mono/registry/CurrentUser/software/dortavan/sccm reporter/all collections/values.xml");
+        ".mono/registry/CurrentUser/software/dortavan/sccm reporter/custom reports/imported/values.xml");
     Assert.Contains (sql, File.ReadAllText (stored));
   }
 

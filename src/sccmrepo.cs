@@ -1541,8 +1541,13 @@ public static int get_icl_col (string name) {
 public static int set_icl_col (string full, string name) {
   string incl;
   string[] cde = new string[100];
-  string skey = SKEY + @"\" + full; // '#' need to be cleaned ...
+  string skey = SKEY + @"\" + full;
   try {
+    // A '#' sub-query keeps no include list of its own: its parent collection's key holds it.
+    if (name[0] == '#') {
+      cde = full.Split (new Char[] { '#' });
+      skey = SKEY + @"\" + cde[0].Substring (0, cde[0].Length - 1);
+    }
     incl = mreg.get_sval (skey, "incl");
     cde = incl.Split (new Char[] { ',' });
     // Clears the static accumulators that get_icl_col appends to; without this a second run would

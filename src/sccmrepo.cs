@@ -1773,16 +1773,15 @@ private void bnOK_Click (Object s, EventArgs e) {
       case 2:     // Write new Query to Registry (Modify Query)...
                 if (mlvw.Visible) {
                   incl = ed[3].Text;
-                  inco = mreg.get_sval (tkey, "inco");
-                  if (inco.Length == 0)
-                    set_icl_col (full1, name0);
+                  // The include list is built again from the new checks.
+                  mreg.set_sval (tkey, "incl", incl);
+                  set_icl_col (full1, name0);
                   inco = mreg.get_sval (tkey, "inco");
                   inco = inco.Replace ("'", "''");
                   // For example, inco "A,B" becomes "A' OR CL.CollectionName='B"; the rule filter
                   // applies only to the last OR term because AND binds more tightly.
                   inco = inco.Replace (",", "' OR CL.CollectionName='");
                   stmt = CSQL + inco + "' AND CR.Ruletype = 1 AND CR.CollectionID = CL.CollectionID ORDER BY Name";
-                  mreg.set_sval (tkey, "incl", incl);
                   mreg.set_sval (tkey, "qstr", stmt);
                 } else {
                   stmt = ed[3].Text;

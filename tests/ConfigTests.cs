@@ -14,8 +14,6 @@ public class ConfigTests {
 
   [Fact]
   public void Export_writes_the_root_values_and_every_query_key () {
-    // Mono writes registry changes to disk within three seconds; REG.EXE reads them there.
-    Thread.Sleep (3500);
     Program.Call ("ECfg_Click", null, EventArgs.Empty);
     string reg = File.ReadAllText (file);
     string root = "[HKEY_CURRENT_USER\\SOFTWARE\\Dortavan\\SCCM Reporter";
@@ -30,9 +28,6 @@ public class ConfigTests {
 
   [Fact]
   public void Import_sets_the_changed_sql_for_the_next_start () {
-    // Mono saves a key that this process wrote within the last three seconds; the wait keeps such
-    // a save from landing over the import.
-    Thread.Sleep (3500);
     string sql = "SELECT CollectionName FROM Collections ORDER BY CollectionName DESC";
     File.WriteAllText (file, "Windows Registry Editor Version 5.00\r\n\r\n" +
         "[HKEY_CURRENT_USER\\SOFTWARE\\Dortavan\\SCCM Reporter\\custom reports\\imported]\r\n" +

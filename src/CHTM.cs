@@ -229,7 +229,6 @@ public class CHTM
         // Only types 0 and 1 split the text; any other type writes two empty header cells.
         string[] arr = { "", "" };
         string htm;
-        string scol;
 
         try {
             fp.WriteLine("<tr>");
@@ -238,9 +237,8 @@ public class CHTM
             if (typ == 0) arr = col.Split('|');
             if (typ == 1) arr = col.Split('\t');
 
-            foreach (var scol_loopVariable in arr)
+            foreach (var scol in arr)
             {
-                scol = scol_loopVariable;
                 // Cell text is written without HTML escaping, so '<' or '&' in the data changes
                 // the markup.
                 htm = "  <th bgcolor='#e0e0e0'>" + scol + "</th>";
@@ -276,7 +274,6 @@ public class CHTM
     public void tab_row(string row, int typ) {
         // An unrecognised type writes a row of two empty cells, as tab_col does.
         string[] arr = { "", "" };
-        string htm;
 
         try {
             if (typ == 0) arr = row.Split('|');
@@ -284,10 +281,9 @@ public class CHTM
 
             fp.WriteLine("<tr>");
 
-            foreach (var row_loopVariable in arr)
+            foreach (var srow in arr)
             {
-                htm = row_loopVariable;
-                fp.WriteLine("  <td>" + htm + "</td>");
+                fp.WriteLine("  <td>" + srow + "</td>");
             }
 
             fp.WriteLine("</tr>");
@@ -338,19 +334,17 @@ public class CHTM
 
             arr = text.Split(c);
 
-            foreach (var fld_loopVariable in arr)
+            foreach (var fld in arr)
             {
-                s = fld_loopVariable;
-                if (s.Length > ml) ml = s.Length;
+                if (fld.Length > ml) ml = fld.Length;
             }
 
-            foreach (var fld_loopVariable in arr)
+            foreach (var fld in arr)
             {
-                s = fld_loopVariable;
-                z = s;
+                z = fld;
                 while (z.Length < ml) z += " ";
 
-                s = "  " + z + ": <input type='text' name='" + s + "' size='10'>";
+                s = "  " + z + ": <input type='text' name='" + fld + "' size='10'>";
                 fp.WriteLine(s);
             }
 

@@ -54,11 +54,8 @@ public class CReg
                 if (TKEY == null) return;
                 names = TKEY.GetSubKeyNames();
             }
-            string s;
-
-            foreach (var s_loopVariable in names)
+            foreach (var s in names)
             {
-                s = s_loopVariable;
                 // sarr is static and never cleared, so names from earlier calls and other
                 // instances build up.
                 sarr.Add(s);

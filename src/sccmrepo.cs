@@ -1146,9 +1146,8 @@ public void get_qry_col (string full, string name, int vtyp, int rtyp) {
     ncol.Add (get_col_num (name, rtyp));
     if (incl.Length > 0) {
       cde = incl.Split (new Char[] { ',' });
-      foreach (CCol row1 in SCCM_COLS) {
+      foreach (CCol col in SCCM_COLS) {
         bool xsq = false;
-        CCol col = row1;
         for (var = 0; var < cde.Length; var ++) {
           // The selected collection was already added first, so a name equal to it is skipped to
           // avoid listing it twice.
@@ -1167,8 +1166,7 @@ public void get_qry_col (string full, string name, int vtyp, int rtyp) {
     if (ccol.Count == 0) {
      if (MessageBox.Show ("No filter found!\nThis might be a time intensive query.\nWould you like to continue?",
          "Info", MessageBoxButtons.OKCancel, MessageBoxIcon.Hand) == DialogResult.OK)
-      foreach (CCol row1 in SCCM_COLS) {
-        CCol col = row1;
+      foreach (CCol col in SCCM_COLS) {
         ccol.Add (col.name);
         ncol.Add (col.ndev);
       }
@@ -1420,10 +1418,9 @@ private static void get_all_col () {
     }
     mlvw.ListViewItemSorter = null;
     mlvw.BeginUpdate ();
-    foreach (CCol col1 in SCCM_COLS) {
-      col = col1;
-      row[0] = col.name;
-      row[1] = col.ndev.ToString ();
+    foreach (CCol scol in SCCM_COLS) {
+      row[0] = scol.name;
+      row[1] = scol.ndev.ToString ();
       itme = new ListViewItem (row);
       itme.ImageIndex = 8;
       mlvw.Items.Add (itme);

@@ -40,7 +40,6 @@ public class CSQL
         string mtyp = "UNKNOWN";
         string src;
         int ii;
-        byte rd;
         OdbcConnection  dbcO;
         OdbcCommand     cmdO;
         OleDbConnection dbcL;
@@ -86,8 +85,7 @@ public class CSQL
                                         rb = (byte[])obdr[ii];
                                         for (int i = 0; i < rb.Length; i++)
                                         {
-                                            rd = rb[i];
-                                            src += rd.ToString("x2");
+                                            src += rb[i].ToString("x2");
                                         }
                                     }
                                     else src = obdr[ii].ToString();
@@ -132,8 +130,7 @@ public class CSQL
                                         rb = (byte[])oldr[ii];
                                         for (int i = 0; i < rb.Length; i++)
                                         {
-                                            rd = rb[i];
-                                            src += rd.ToString("x2");
+                                            src += rb[i].ToString("x2");
                                         }
                                     }
                                     else src = oldr[ii].ToString();
@@ -174,8 +171,7 @@ public class CSQL
                                         rb = (byte[])sqdr[ii];
                                         for (int i=0; i < rb.Length; i++)
                                         {
-                                            rd = rb[i];
-                                            src += rd.ToString("x2");
+                                            src += rb[i].ToString("x2");
                                         }
                                     }
                                     else src = sqdr[ii].ToString();

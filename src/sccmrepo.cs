@@ -243,8 +243,8 @@ private void Init () {
     MainMenuStrip = menu;
     var filemenu  = new ToolStripMenuItem ("File");
     var helpmenu  = new ToolStripMenuItem ("?");
-    var ecfg_file = new ToolStripMenuItem ("Export Report Configuration", (Image)bm[0]);
-    var icfg_file = new ToolStripMenuItem ("Import Report Configuration", (Image)bm[1]);
+    var ecfg_file = new ToolStripMenuItem ("Export Report Configuration", bm[0]);
+    var icfg_file = new ToolStripMenuItem ("Import Report Configuration", bm[1]);
     var exit_menu = new ToolStripMenuItem ("Exit SCCM Reporter");
     var help_menu = new ToolStripMenuItem ("Help", null, null, Keys.F1);
     var volt_infl = new ToolStripMenuItem ("Info", null, null, Keys.F2);
@@ -1023,7 +1023,6 @@ public void run_query () {
 // vtyp = 2 = HTML Report Table
 public void get_sql_res (string full, string name, int vtyp) {
   StreamWriter   fp = null;
-  string[] cde = new string[100];
   string path, file;
   string tkey = SKEY + @"\" + full;
   try {
@@ -1057,7 +1056,7 @@ public void get_sql_res (string full, string name, int vtyp) {
         htmf.htm_tab ();
         htmf.tab_col (msql.fld);
         for (int var = 0; var < msql.res.Count; var ++) {
-          htmf.tab_row (msql.res[var].ToString (),  1);
+          htmf.tab_row (msql.res[var],  1);
         }
         htmf.tab_end ();
       }
@@ -1284,7 +1283,7 @@ public void get_qry_col (string full, string name, int vtyp, int rtyp) {
               }
               htmf.tab_col (msql.fld);
               for (clie = 0; clie < msql.res.Count; clie ++) {
-                name = msql.res[clie].ToString ();
+                name = msql.res[clie];
                 if (sqlr.Length > 0) {
                   // Quotes in the device name are doubled so the appended literal stays a single
                   // SQL string.
@@ -1300,7 +1299,7 @@ public void get_qry_col (string full, string name, int vtyp, int rtyp) {
                 if (sfre.res.Count > 0) {
                   for (var = 0; var < sfre.res.Count; var ++) {
                     if (first) {
-                      star1 = sfre.res[var].ToString ();
+                      star1 = sfre.res[var];
                       // The error code is taken as the text after the last tab of the result row;
                       // clen > 1 requires that at least one tab is present.
                       clen = star1.LastIndexOf ('\t') + 1;
@@ -1321,21 +1320,21 @@ public void get_qry_col (string full, string name, int vtyp, int rtyp) {
                         }
                       }
                       if (nprn0 < SCCM_ERROR_TEXT.Count) {
-                        htmf.tab_row (msql.res[clie].ToString () + "\t" + sfre.res[var].ToString () + "\t" + SCCM_ERROR_TEXT[nprn0],  1);
+                        htmf.tab_row (msql.res[clie] + "\t" + sfre.res[var] + "\t" + SCCM_ERROR_TEXT[nprn0],  1);
                       }
                       else
-                        htmf.tab_row (msql.res[clie].ToString () + "\t" + sfre.res[var].ToString () + "\tUNKNOWN ERROR",  1);
+                        htmf.tab_row (msql.res[clie] + "\t" + sfre.res[var] + "\tUNKNOWN ERROR",  1);
                     } else
-                      htmf.tab_row (msql.res[clie].ToString () + "\t" + sfre.res[var].ToString (),  1);
+                      htmf.tab_row (msql.res[clie] + "\t" + sfre.res[var],  1);
                   }
                 } else if (!first) {
                   if (sqlr.Length > 0) {
                     star0 = "";
                     // For example, three header columns add "\t\t\t" after the device name.
                     for (var = 0; var < cde.Length; var ++) star0 += "\t";
-                    htmf.tab_row (msql.res[clie].ToString () + star0, 1);
+                    htmf.tab_row (msql.res[clie] + star0, 1);
                   } else
-                    htmf.tab_row (msql.res[clie].ToString (),  1);
+                    htmf.tab_row (msql.res[clie],  1);
                 }
               }
             }
@@ -1406,7 +1405,7 @@ private static void get_all_col () {
         pnl2.Text = msql.err;
       mreg.set_sval (skey, "LastSQLError", msql.err);
       for (int var = 0; var < msql.res.Count; var ++) {
-        string name = msql.res[var].ToString ();
+        string name = msql.res[var];
         // Names containing a quote are left out of the collection list.
         if (name.IndexOf ("'") == -1) {
           col = new CCol();
@@ -1439,8 +1438,7 @@ private static void get_all_col () {
 
 // Get Objects from particular 'Compares to' within "All Collections"
 public static int get_col_obj (string name, int rtyp) {
-  string  sqlr = "";
-  sqlr = CSQL + name.Replace ("'", "''") + "' AND CR.Ruletype = " + rtyp + " AND CR.CollectionID = CL.CollectionID ORDER BY Name";
+  string  sqlr = CSQL + name.Replace ("'", "''") + "' AND CR.Ruletype = " + rtyp + " AND CR.CollectionID = CL.CollectionID ORDER BY Name";
   try {
     msql.sql_tab (cstr, sqlr);
     if (lvrb > 1) {
@@ -1504,7 +1502,7 @@ public static int get_icl_col (string name) {
     if (sfre.res.Count > 0) levl ++;
     for (var = 0; var < sfre.res.Count; var ++) {
       if (lvrb > 1) {
-        lp.WriteLine (sfre.res[var].ToString () + " levl: " + levl);
+        lp.WriteLine (sfre.res[var] + " levl: " + levl);
         lp.Flush ();
       }
       // inco and inlo are appended in depth-first order and always together, keeping the names and
@@ -1515,7 +1513,7 @@ public static int get_icl_col (string name) {
       else                    inlo = inlo + "," + levl;
       // The recursion has no visited set; a collection that includes itself through a cycle would
       // recurse until the stack overflows.
-      get_icl_col (sfre.res[var].ToString ());
+      get_icl_col (sfre.res[var]);
     }
     if (sfre.res.Count > 0) levl --;
     if (lvrb > 1) {

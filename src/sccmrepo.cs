@@ -247,7 +247,7 @@ private void Init () {
     var icfg_file = new ToolStripMenuItem ("Import Report Configuration", bm[1]);
     var exit_menu = new ToolStripMenuItem ("Exit SCCM Reporter");
     var help_menu = new ToolStripMenuItem ("Help", null, null, Keys.F1);
-    var volt_infl = new ToolStripMenuItem ("Info", null, null, Keys.F2);
+    var info_menu = new ToolStripMenuItem ("Info", null, null, Keys.F2);
     ecfg_file.Click         += new EventHandler (ECfg_Click);
     ecfg_file.ToolTipText   = "Exports the current SCCM Reporter Settings and Query Syntax to SQL-Reporter.reg";
     icfg_file.Click         += new EventHandler (ICfg_Click);
@@ -257,12 +257,12 @@ private void Init () {
     exit_menu.ToolTipText   = "Exit SCCM Reporter...";
     help_menu.Click         += new EventHandler (Help_Click);
     help_menu.ToolTipText   = "Shows sccmrepo.chm in the directory of sccmrepo.exe";
-    volt_infl.Click         += new EventHandler (Info_Click);
+    info_menu.Click         += new EventHandler (Info_Click);
     filemenu.DropDownItems.Add (ecfg_file);
     filemenu.DropDownItems.Add (icfg_file);
     filemenu.DropDownItems.Add (exit_menu);
     helpmenu.DropDownItems.Add (help_menu);
-    helpmenu.DropDownItems.Add (volt_infl);
+    helpmenu.DropDownItems.Add (info_menu);
     menu.Items.Add (filemenu);
     menu.Items.Add (helpmenu);
     lp.WriteLine ("{0} {1} MenuStrip  OK ...", mdat.get_date (0), mdat.get_time (2));
@@ -881,7 +881,7 @@ private void cmnu_Edt (Object s, EventArgs a) {
     string tkey = SKEY + @"\" + full;
     string sqlr;
     int cval;
-    bool smut;
+    bool bchk;
     int var = mreg.get_dval (tkey, "ipar");
     int isql = mreg.get_dval (tkey, "isql");
     int vtyp = mreg.get_dval (tkey, "vtyp");
@@ -903,11 +903,11 @@ private void cmnu_Edt (Object s, EventArgs a) {
       ed[3].Text = mreg.get_sval (tkey, "incl");
       string[] names = ed[3].Text.Split (new Char[] { ',' });
       foreach (ListViewItem itme in mlvw.Items) {
-        smut = false;
+        bchk = false;
         for (cval = 0; cval < names.Length; cval ++)
           if (String.Compare (names[cval], itme.Text) == 0)
-            smut = true;
-        if (smut)     itme.Checked = true;
+            bchk = true;
+        if (bchk)     itme.Checked = true;
         else          itme.Checked = false;
       }
       mlvw.Show ();
@@ -1088,8 +1088,7 @@ public void get_qry_col (string full, string name, int vtyp, int rtyp) {
   string zdat  = "";
   // Registry key of the selected node; for a '#' sub-query it is shortened to the parent
   // collection key so incl/inco/inlo are read from the collection, not the sub-query.
-  string skey  = SKEY + @"\" + full;   // '#' need to be cleaned
-  string tkey  = SKEY + @"\" + full;
+  string tkey  = SKEY + @"\" + full;   // '#' need to be cleaned
   string incl  = "";
   int       cval = 0;
   int      nprn0 = 0;
@@ -1100,13 +1099,13 @@ public void get_qry_col (string full, string name, int vtyp, int rtyp) {
     cde = full.Split (new Char[] { '#' });
     // For "...\Coll\#2 Details ..." the split on '#' gives "...\Coll\" as cde[0]; dropping its
     // last character removes the trailing backslash, so the key becomes "...\Coll".
-    skey = SKEY + @"\" + cde[0].Substring (0, cde[0].Length - 1);
+    tkey = SKEY + @"\" + cde[0].Substring (0, cde[0].Length - 1);
   }
-  incl = mreg.get_sval (skey, "incl");
-  inco = mreg.get_sval (skey, "inco");
+  incl = mreg.get_sval (tkey, "incl");
+  inco = mreg.get_sval (tkey, "inco");
   if (lvrb > 0) {
     lp.WriteLine ("{0} {1} get_qry_col () GO ...", mdat.get_date (0), mdat.get_time (2));
-    lp.WriteLine ("tkey: " + skey);
+    lp.WriteLine ("tkey: " + tkey);
     lp.WriteLine ("full: " + full);
     lp.WriteLine ("name: " + name);
     lp.WriteLine ("incl: " + incl);
@@ -1122,9 +1121,9 @@ public void get_qry_col (string full, string name, int vtyp, int rtyp) {
   // stored in the registry and reread so later runs skip the recursion.
   if (inco.Length == 0) {
     set_icl_col (full, name);
-    inco = mreg.get_sval (skey, "inco");
+    inco = mreg.get_sval (tkey, "inco");
   }
-  inlo = mreg.get_sval (skey, "inlo");
+  inlo = mreg.get_sval (tkey, "inlo");
   // From here on incl holds the expanded list (inco), not the user's checked list, so nested
   // collections are reported too.
   incl = inco;
@@ -1217,8 +1216,8 @@ public void get_qry_col (string full, string name, int vtyp, int rtyp) {
       // For a '#' sub-query the stored qstr ends in "...Name0=" and the device name is appended
       // per row; the column list is cut out of it to build the table header.
       if (vtyp == 2 && name[0] == '#') {    // Construct sqlr from full
-        skey = SKEY + @"\" + full;
-        sqlr = mreg.get_sval (skey, "qstr");
+        tkey = SKEY + @"\" + full;
+        sqlr = mreg.get_sval (tkey, "qstr");
         if (lvrb > 1) {
           lp.WriteLine (sqlr);
           lp.Flush ();
@@ -1536,14 +1535,14 @@ public static int get_icl_col (string name) {
 public static int set_icl_col (string full, string name) {
   string incl;
   string[] cde = new string[100];
-  string skey = SKEY + @"\" + full;
+  string tkey = SKEY + @"\" + full;
   try {
     // A '#' sub-query keeps no include list of its own: its parent collection's key holds it.
     if (name[0] == '#') {
       cde = full.Split (new Char[] { '#' });
-      skey = SKEY + @"\" + cde[0].Substring (0, cde[0].Length - 1);
+      tkey = SKEY + @"\" + cde[0].Substring (0, cde[0].Length - 1);
     }
-    incl = mreg.get_sval (skey, "incl");
+    incl = mreg.get_sval (tkey, "incl");
     cde = incl.Split (new Char[] { ',' });
     // Clears the static accumulators that get_icl_col appends to; without this a second run would
     // join onto the previous list.
@@ -1557,11 +1556,11 @@ public static int set_icl_col (string full, string name) {
       // With no nested includes found, the user's own list becomes inco and the levels stay empty,
       // which get_qry_col shows flat.
       if (inco.Length > 0) {
-        mreg.set_sval (skey, "inco", inco);
-        mreg.set_sval (skey, "inlo", inlo);
+        mreg.set_sval (tkey, "inco", inco);
+        mreg.set_sval (tkey, "inlo", inlo);
       } else {
-        mreg.set_sval (skey, "inco", incl);
-        mreg.set_sval (skey, "inlo", "");
+        mreg.set_sval (tkey, "inco", incl);
+        mreg.set_sval (tkey, "inlo", "");
       }
     }
     if (lvrb > 0)
@@ -1700,9 +1699,9 @@ private void bnOK_Click (Object s, EventArgs e) {
   int ipar = mreg.get_dval (skey, "ipar");
   int var;
   uint val;
-  string name0 = mreg.get_sval (skey, "_name");
-  string full1 = mreg.get_sval (skey, "_full");
-  string tkey = SKEY + @"\" + full1;
+  string name = mreg.get_sval (skey, "_name");
+  string full = mreg.get_sval (skey, "_full");
+  string tkey = SKEY + @"\" + full;
   
   try {
     switch (iact) {
@@ -1758,7 +1757,7 @@ private void bnOK_Click (Object s, EventArgs e) {
                     // vtyp.
                     for (val = 0; val < rb.Length; val ++)
                       if (rb[val].Checked) mreg.set_dval (tkey, "vtyp", val);
-                    path = get_path (full1);
+                    path = get_path (full);
                     if (!Directory.Exists (RDIR + @"\" + path))
                       Directory.CreateDirectory (RDIR + @"\" + path);
                     tnod[ipar].ExpandAll ();
@@ -1770,7 +1769,7 @@ private void bnOK_Click (Object s, EventArgs e) {
                   incl = ed[3].Text;
                   // The include list is built again from the new checks.
                   mreg.set_sval (tkey, "incl", incl);
-                  set_icl_col (full1, name0);
+                  set_icl_col (full, name);
                   inco = mreg.get_sval (tkey, "inco");
                   inco = inco.Replace ("'", "''");
                   // For example, inco "A,B" becomes "A' OR CL.CollectionName='B"; the rule filter

@@ -71,7 +71,7 @@ public class CHTM
             fp.WriteLine("</style>");
             fp.WriteLine("");
         } catch (Exception e) {
-            Console.WriteLine("CHTM::htm_sty () " + e.Message);
+            Console.WriteLine("CHTM::htm_stz () " + e.Message);
         }
     }
 
@@ -116,7 +116,7 @@ public class CHTM
             fp.WriteLine("<img src='{0}' alt='{1}'/>", s, a);
             fp.WriteLine("");
         } catch (Exception e) {
-            Console.WriteLine("CHTM::htm_tag () " + e.Message);
+            Console.WriteLine("CHTM::htm_img () " + e.Message);
         }
     }
 
@@ -250,7 +250,7 @@ public class CHTM
             // rows fails later.
             fp.Flush();
         } catch (Exception e) {
-            Console.WriteLine("CHTM::tab_typ () " + e.Message);
+            Console.WriteLine("CHTM::tab_col () " + e.Message);
         }
     }
 
@@ -359,7 +359,7 @@ public class CHTM
             fp.WriteLine();
 
         } catch (Exception e) {
-            Console.WriteLine("CHTM::frm_typ () " + e.Message);
+            Console.WriteLine("CHTM::htm_frm () " + e.Message);
         }
     }
 

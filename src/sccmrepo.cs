@@ -1480,9 +1480,8 @@ public static uint get_col_num (string name, int rtyp) {
 public static int get_icl_col (string name) {
   int    var;
   CSQL  sfre;
-  // This text matches CSQL with RuleType 3 (include rules), so each result row is a directly
-  // included collection.
-  string sqlr = "SELECT CR.QueryName AS 'Name' FROM Collection_Rules AS CR, Collections AS CL WHERE CL.CollectionName='"
+  // CSQL with RuleType 3 (include rules), so each result row is a directly included collection.
+  string sqlr = CSQL
       + name.Replace ("'", "''") + "' AND CR.Ruletype = 3 AND CR.CollectionID = CL.CollectionID ORDER BY Name";
   try {
     if (lvrb == 0)
